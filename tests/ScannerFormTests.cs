@@ -59,6 +59,7 @@ public class ScannerFormTests : IDisposable
         Assert.Equal("https://melritro.example/kaldirir-mi?scan=success&" + results, program.StandardOutput.ReadToEnd().Trim());
         Assert.True(program.WaitForExit(10000));
         Assert.Equal(0, program.ExitCode);
+        File.Delete(file);
     }
 
     [Fact]

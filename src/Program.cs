@@ -141,8 +141,8 @@ namespace QuadeNia
                 string url_gpu = Uri.EscapeDataString(gpu).Replace("%20", "+");
                 
                 string targetUrl = "https://melritro.example/kaldirir-mi?scan=success&cpu=" + url_cpu + "&gpu=" + url_gpu + "&ram=" + ramGB;
-                System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo { FileName = targetUrl, UseShellExecute = true };
-                System.Diagnostics.Process.Start(psi);
+                ProcessStartInfo psi = new ProcessStartInfo { FileName = targetUrl, UseShellExecute = true };
+                Process.Start(psi);
 
                 this.Invoke((MethodInvoker)(() => Application.Exit()));
             }
